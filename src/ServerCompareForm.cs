@@ -7,7 +7,6 @@ using Quest.Toad.Plugin;
 using DevExpress.XtraBars;
 using System.Drawing.Printing;
 using Quest.Toad.Db;
-using DevExpress.XtraEditors;
 using Quest.Compare.Server.MSSQL.UI;
 using Quest.DBAdmin.CnS.Common;
 using Quest.Toad.Plugin.Util;
@@ -18,7 +17,7 @@ namespace Quest.Compare.Server.MSSQL.Wrapper
 	/// Document window hosting one ServersCompareControl; the host calls the public handler methods
 	/// below by name to run and update menu and toolbar items.
 	/// </summary>
-	public class ServerCompareForm : DocumentForm, IItemPublisher
+	public class ServerCompareForm : DocumentForm, IItemPublisher, IActionItemPublisher
 	{
 		/// <summary>
 		/// Runs once before the first form is created, so the data root is set before any compare
@@ -175,7 +174,6 @@ namespace Quest.Compare.Server.MSSQL.Wrapper
 		}
 		/// <summary>
 		/// Turns the item into a check button and shows it pressed while the Equals filter is on.
-		/// Down is only ever set to true here, never cleared.
 		/// </summary>
 		public void EqualMenuItem (DevExpress.XtraBars.BarItem item)
 		{
@@ -185,8 +183,7 @@ namespace Quest.Compare.Server.MSSQL.Wrapper
 				BarButtonItem btn = (BarButtonItem)item;
 				if ( btn.ButtonStyle != BarButtonStyle.Check )
 					btn.ButtonStyle = BarButtonStyle.Check;
-				if ( btn.Enabled && (m_cServerCompare.Filter&FilterOptions.Equals)>0) 
-					btn.Down = true;
+				btn.Down = btn.Enabled && (m_cServerCompare.Filter&FilterOptions.Equals)>0;
 			}
 		}
 
@@ -198,8 +195,7 @@ namespace Quest.Compare.Server.MSSQL.Wrapper
 				BarButtonItem btn = (BarButtonItem)item;
 				if ( btn.ButtonStyle != BarButtonStyle.Check )
 					btn.ButtonStyle = BarButtonStyle.Check;
-				if ( btn.Enabled && (m_cServerCompare.Filter&FilterOptions.AddedItems)>0) 
-					btn.Down = true;
+				btn.Down = btn.Enabled && (m_cServerCompare.Filter&FilterOptions.AddedItems)>0;
 			}
 		}
 
@@ -211,8 +207,7 @@ namespace Quest.Compare.Server.MSSQL.Wrapper
 				BarButtonItem btn = (BarButtonItem)item;
 				if ( btn.ButtonStyle != BarButtonStyle.Check )
 					btn.ButtonStyle = BarButtonStyle.Check;
-				if ( btn.Enabled && (m_cServerCompare.Filter&FilterOptions.MissedItems)>0) 
-					btn.Down = true;
+				btn.Down = btn.Enabled && (m_cServerCompare.Filter&FilterOptions.MissedItems)>0;
 			}
 		}
 
@@ -224,8 +219,7 @@ namespace Quest.Compare.Server.MSSQL.Wrapper
 				BarButtonItem btn = (BarButtonItem)item;
 				if ( btn.ButtonStyle != BarButtonStyle.Check )
 					btn.ButtonStyle = BarButtonStyle.Check;
-				if ( btn.Enabled && (m_cServerCompare.Filter&FilterOptions.NotEquals)>0) 
-					btn.Down = true;
+				btn.Down = btn.Enabled && (m_cServerCompare.Filter&FilterOptions.NotEquals)>0;
 			}
 		}
 
