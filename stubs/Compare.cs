@@ -24,7 +24,7 @@ namespace Quest.DBAdmin.CnS.Common
 
 namespace Quest.Compare.Server.MSSQL
 {
-	/// <summary>The compare options; documents share the default project's until they open their own.</summary>
+	/// <summary>The compare options: the default project's are the ones in force, and a project opened from a file brings its own.</summary>
 	public class Options
 	{
 		public bool ConnectOnStartup, IgnoreCase;
@@ -142,8 +142,7 @@ namespace Quest.Compare.Server.MSSQL.UI
 
 		public void InitPlugin()
 		{
-			Project d = Settings.Project;
-			m_project.Filter = d.Filter; m_project.Options = d.Options;
+			m_project.Filter = Settings.Project.Filter;
 			m_lblOperation.Caption = "Ready";
 		}
 
@@ -153,11 +152,11 @@ namespace Quest.Compare.Server.MSSQL.UI
 			List<KeyValuePair<string, FilterOptions>> result = new List<KeyValuePair<string, FilterOptions>>();
 			if (FirstServer == null || SecondServer == null) return result;
 			Dictionary<string, string> a = FirstServer.Objects, b = SecondServer.Objects;
-			string[] types = m_project.Options.Types.Split(',');
+			string[] types = Settings.Project.Options.Types.Split(',');
 			foreach (string key in a.Keys.Union(b.Keys).Where(k => types.Contains(k.Split('/')[0])).OrderBy(k => k))
 				result.Add(new KeyValuePair<string, FilterOptions>(key, !b.ContainsKey(key) ? FilterOptions.MissedItems
 					: !a.ContainsKey(key) ? FilterOptions.AddedItems
-					: string.Equals(a[key], b[key], m_project.Options.IgnoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal)
+					: string.Equals(a[key], b[key], Settings.Project.Options.IgnoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal)
 					? FilterOptions.Equals : FilterOptions.NotEquals));
 			return result;
 		}
@@ -269,6 +268,7 @@ namespace Quest.Compare.Server.MSSQL.UI
 
 		public void SaveProject(string file)
 		{
+			m_project.Options = Settings.Project.Options;
 			m_project.Save(file);
 			SetModified(false);
 		}
@@ -276,6 +276,7 @@ namespace Quest.Compare.Server.MSSQL.UI
 		public void OpenProject(string file)
 		{
 			m_project = Project.Load(file);
+			Settings.Project.Options = m_project.Options;
 			RefreshData();
 			SetModified(false);
 		}
@@ -320,7 +321,7 @@ namespace Quest.Compare.Server.MSSQL.UI.Dialogs
 	{
 		public bool InToad { get; set; }
 		protected readonly CheckBox m_title = new CheckBox { Enabled = false, Dock = DockStyle.Top, Font = new Font(SystemFonts.DefaultFont, FontStyle.Bold) };
-		protected OptionControl(string title) { m_title.Text = title; Height = 90; }
+		protected OptionControl(string title) { m_title.Text = title; Size = new Size(300, 90); }
 		protected CheckBox Add(string text, bool value)
 		{
 			CheckBox box = new CheckBox { Text = text, Checked = value, Dock = DockStyle.Top, AutoSize = true };
