@@ -62,12 +62,9 @@ namespace Quest.Compare.Server.MSSQL
 		public const string AppName = "Server Compare for SQL Server";
 		public static string ApplicationDataRoot;
 		static Project s_project;
-		internal static string DefaultProjectFile { get { return Path.Combine(ApplicationDataRoot, "default.SSprj"); } }
-		public static Project Project
-		{
-			get { return s_project ?? (s_project = File.Exists(DefaultProjectFile) ? Project.Load(DefaultProjectFile) : new Project()); }
-		}
-		public static bool ConnectOnStartup { get { return Project.Options.ConnectOnStartup; } }
+		internal static string DefaultProjectFile => Path.Combine(ApplicationDataRoot, "default.SSprj");
+		public static Project Project => s_project ?? (s_project = File.Exists(DefaultProjectFile) ? Project.Load(DefaultProjectFile) : new Project());
+		public static bool ConnectOnStartup => Project.Options.ConnectOnStartup;
 	}
 }
 
@@ -77,11 +74,11 @@ namespace Quest.Compare.Server.MSSQL.UI
 	{
 		readonly SqlConnectionStringBuilder b;
 		public ConnectionInfo(string connectionString) { b = new SqlConnectionStringBuilder(connectionString); }
-		public string Server { get { return b.DataSource; } }
-		public string Database { get { return b.InitialCatalog; } }
-		public string Login { get { return b.UserID; } }
-		public string Password { get { return b.Password; } }
-		public bool NTAuth { get { return b.IntegratedSecurity; } }
+		public string Server => b.DataSource;
+		public string Database => b.InitialCatalog;
+		public string Login => b.UserID;
+		public string Password => b.Password;
+		public bool NTAuth => b.IntegratedSecurity;
 	}
 
 	public class ScriptGeneratedEventArgs : EventArgs { public string Script; public ConnectionInfo TargetConnection; }
@@ -91,10 +88,12 @@ namespace Quest.Compare.Server.MSSQL.UI
 	public class ServerData
 	{
 		public readonly Dictionary<string, string> Objects = new Dictionary<string, string>();
+		public readonly string Name;
 		public bool HasError;
 
 		public ServerData(string server)
 		{
+			Name = server;
 			try
 			{
 				string dir = Environment.GetEnvironmentVariable("SERVER_COMPARE_SERVERS") ?? ".";
@@ -127,17 +126,17 @@ namespace Quest.Compare.Server.MSSQL.UI
 			Controls.Add(m_list);
 		}
 
-		public ServerData FirstServer { get { return Data == null ? null : Data.FirstServer; } }
-		public ServerData SecondServer { get { return Data == null ? null : Data.SecondServer; } }
-		public string FirstServerName { get { return FirstServer == null ? null : new ConnectionInfo(m_project.First).Server; } }
-		public string SecondServerName { get { return SecondServer == null ? null : new ConnectionInfo(m_project.Second).Server; } }
-		public FilterOptions Filter { get { return m_project.Filter; } set { m_project.Filter = value; } }
-		public bool IsProjectModified { get { return m_modified; } }
+		public ServerData FirstServer => Data?.FirstServer;
+		public ServerData SecondServer => Data?.SecondServer;
+		public string FirstServerName => FirstServer?.Name;
+		public string SecondServerName => SecondServer?.Name;
+		public FilterOptions Filter { get => m_project.Filter; set => m_project.Filter = value; }
+		public bool IsProjectModified => m_modified;
 
 		void SetModified(bool modified)
 		{
 			m_modified = modified;
-			if (ProjectModified != null) ProjectModified(this, EventArgs.Empty);
+			ProjectModified?.Invoke(this, EventArgs.Empty);
 		}
 
 		public void InitPlugin()
@@ -182,7 +181,7 @@ namespace Quest.Compare.Server.MSSQL.UI
 		void Operation(string caption)
 		{
 			m_lblOperation.Caption = caption;
-			if (InvalidateActions != null) InvalidateActions(this, EventArgs.Empty);
+			InvalidateActions?.Invoke(this, EventArgs.Empty);
 		}
 
 		public bool GetActionEnabled(CnsControlAction action)
@@ -228,7 +227,7 @@ namespace Quest.Compare.Server.MSSQL.UI
 			Operation("Snapshot made");
 		}
 
-		string HistoryFile { get { return Path.Combine(Settings.ApplicationDataRoot, "history.txt"); } }
+		string HistoryFile => Path.Combine(Settings.ApplicationDataRoot, "history.txt");
 
 		/// <summary>Scripts the changes that make the second server like the first.</summary>
 		public void Synchronize()
@@ -243,8 +242,7 @@ namespace Quest.Compare.Server.MSSQL.UI
 			Directory.CreateDirectory(Settings.ApplicationDataRoot);
 			File.AppendAllText(HistoryFile, DateTime.Now + " " + FirstServerName + " -> " + SecondServerName + ": " + script.Length + " statements" + Environment.NewLine);
 			Operation("Synchronized");
-			if (ScriptGenerated != null)
-				ScriptGenerated(this, new ScriptGeneratedEventArgs { Script = string.Join(Environment.NewLine, script), TargetConnection = new ConnectionInfo(m_project.Second) });
+			ScriptGenerated?.Invoke(this, new ScriptGeneratedEventArgs { Script = string.Join(Environment.NewLine, script), TargetConnection = new ConnectionInfo(m_project.Second) });
 		}
 
 		public void ShowSynchronizeHistory()
@@ -320,7 +318,7 @@ namespace Quest.Compare.Server.MSSQL.UI.Dialogs
 	public class OptionControl : UserControl
 	{
 		public bool InToad { get; set; }
-		protected readonly CheckBox m_title = new CheckBox { Enabled = false, Dock = DockStyle.Top, Font = new Font(SystemFonts.DefaultFont, FontStyle.Bold) };
+		protected readonly Label m_title = new Label { Dock = DockStyle.Top, Font = new Font(SystemFonts.DefaultFont, FontStyle.Bold) };
 		protected OptionControl(string title) { m_title.Text = title; Size = new Size(300, 90); }
 		protected CheckBox Add(string text, bool value)
 		{

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using Quest.Compare.Server.MSSQL.Wrapper;
@@ -202,8 +203,8 @@ public class WrapperTests
 	public void HelpTopicLosesItsLeadingSlashes()
 	{
 		ServerCompareForm form = new ServerCompareForm();
-		object control = typeof(ServerCompareForm).GetField("m_cServerCompare", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
-		Delegate help = (Delegate)control.GetType().GetField("HelpActivated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(control);
+		object control = typeof(ServerCompareForm).GetField("m_cServerCompare", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+		Delegate help = (Delegate)control.GetType().GetField("HelpActivated", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
 		help.DynamicInvoke(control, new Quest.DBAdmin.CnS.Common.HelpEventArgsAdv { HelpPageID = "//Server_Compare/page.htm" });
 		Assert.Equal("Help TS30.chm::Server_Compare/page.htm", Plugin.Opened.Last());
 	}
