@@ -90,10 +90,10 @@ class HostForm : Form
 			item.Image = PluginAssembly.Images.Images[m_plugin.GetImageIndex((int)Enum.Parse((Type)m_plugin.Extension.GetIconsType(), icon))];
 		item.Click += (s, e) => run();
 		BarButtonItem bar = new BarButtonItem { Caption = caption };
+		MethodInfo method = updater == null ? null : m_doc.GetType().GetMethod(updater, new[] { typeof(BarItem) });
 		if (updater != null)
 			item.Tag = (Action)(() =>
 			{
-				MethodInfo method = m_doc.GetType().GetMethod(updater, new[] { typeof(BarItem) });
 				if (m_doc.IsDisposed) bar.Enabled = false;
 				else if (method != null) method.Invoke(m_doc, new object[] { bar });
 				else bar.Enabled = (bool)m_doc.GetType().GetProperty(updater).GetValue(m_doc, null);
@@ -112,8 +112,14 @@ class HostForm : Form
 		while (m_status.Items.Count < actions.Length + texts.Length) m_status.Items.Add(new ToolStripStatusLabel());
 		for (int i = 0; i < actions.Length; i++)
 		{
-			m_status.Items[i].Text = actions[i].Caption;
-			m_status.Items[i].Image = PluginAssembly.Images.Images[actions[i].ImageIndex];
+			ToolStripItem label = m_status.Items[i];
+			label.Text = actions[i].Caption;
+			// ImageList hands out a new bitmap each time: set it only when the index changes, or every idle repaints
+			if (!Equals(label.Tag, actions[i].ImageIndex))
+			{
+				label.Tag = actions[i].ImageIndex;
+				label.Image = PluginAssembly.Images.Images[actions[i].ImageIndex];
+			}
 		}
 		for (int i = 0; i < texts.Length; i++) m_status.Items[actions.Length + i].Text = texts[i];
 	}
