@@ -348,7 +348,7 @@ namespace Quest.Compare.Server.MSSQL.Wrapper
                 nconn.Password = e.TargetConnection.Password;
             }
 
-            if (!Plugin.CurrentConnection.Equals(nconn))
+            if (cur == null || !cur.Equals(nconn))
                 cur = Plugin.OpenConnection(nconn);
 
             if (cur != null)

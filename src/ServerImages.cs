@@ -41,6 +41,16 @@ namespace Quest.Compare.Server.MSSQL.Wrapper
 			// This call is required by the Windows.Forms Designer.
 			InitializeComponent();
 		}
+
+		/// <summary>
+		/// Clean up any resources being used.
+		/// </summary>
+		protected override void Dispose( bool disposing )
+		{
+			if( disposing && components != null )
+				components.Dispose();
+			base.Dispose( disposing );
+		}
 		private void InitializeComponent()
 		{
             this.components = new System.ComponentModel.Container();

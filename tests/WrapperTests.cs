@@ -159,6 +159,7 @@ public class WrapperTests
 	public void SynchronizeOpensTheScriptOnANewConnectionOnlyWhenTheTargetDiffers()
 	{
 		ServerCompareForm form = Open();
+		Plugin.CurrentConnection = null;
 		form.Synchronize();
 		Assert.Contains("DROP Job [k]", Plugin.Opened.Last());
 		ConnectMediator target = (ConnectMediator)Plugin.CurrentConnection;
